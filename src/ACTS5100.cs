@@ -172,7 +172,7 @@ namespace Sys
 		/// each with its inner arrays allocated.
 		/// </summary>
 		[DllImport("ACTS5100_32.DLL")]
-		public static extern Int32 ACTS5100_INT_ReadState(IntPtr hDevice, ACTS5100_INT_STATE[] pINTState, UInt32 lReadCount);
+		public static extern Int32 ACTS5100_INT_ReadState(IntPtr hDevice, [In, Out] ACTS5100_INT_STATE[] pINTState, UInt32 lReadCount);
 		[DllImport("ACTS5100_32.DLL")]
 		public static extern bool ACTS5100_INT_Release(IntPtr hDevice);
 

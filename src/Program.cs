@@ -101,10 +101,9 @@ namespace Sys
 
 
 				Console.Write("please input test port number:");
-				// Throws FormatException on non-numeric input; a negative number also passes the
-				// check below.
+				// Throws FormatException on non-numeric input.
 				k = Convert.ToInt32(Console.ReadLine());
-				if (k >= MainInfo.nDIOPortCount)
+				if (k < 0 || k >= MainInfo.nDIOPortCount)
 				{
 					Console.WriteLine("port number error, press any key to exit");
 					_getch();
