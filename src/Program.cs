@@ -35,8 +35,8 @@ namespace Sys
 			IntPara.lINTDrection = new Int32[32];
 			IntPara.lINTTarCount = new UInt32[32];
 
-			// Read buffer of 2048 states with inner arrays preallocated; ReadState will overrun it
-			// if the driver reports more than 2048 pending.
+			// Read buffer of 2048 states with inner arrays preallocated; each read asks for at most
+			// 2048.
 			ACTS5100_INT_STATE[] INTSta = new ACTS5100_INT_STATE[2048];
 			for (k = 0; k < 2048; k++)
 			{
@@ -146,9 +146,9 @@ namespace Sys
 
 
 								lReaddCount = ACTS5100_INT_GetStateCount(hDev);
-								// Reads only as many states as the driver reported, keeping within
-								// INTSta when that count is at most 2048.
-								lINTReadCount = ACTS5100_INT_ReadState(hDev, INTSta, lReaddCount);
+								// Reads as many states as the driver reported, at most INTSta's 2048;
+								// the rest wait for the next interrupt.
+								lINTReadCount = ACTS5100_INT_ReadState(hDev, INTSta, Math.Min(lReaddCount, (UInt32)INTSta.Length));
 								for (k = 0; k < lINTReadCount; k++)
 								{
 									Console.Write("pINTState" + k + ": INTSrc:" + INTSta[k].INTSrc + "INTDIVal:" + Convert.ToString(INTSta[k].INTDIVal, 16) + "(Hex) INTCount[0]:" + INTSta[k].INTCount[0] + " INTCount[1]:" + INTSta[k].INTCount[1]);
@@ -170,6 +170,7 @@ namespace Sys
 					_getch();
 				}
 			}
+			ACTS5100_ReleaseSystemEvent(hINTEvent);
 		}
 	}
 }

@@ -92,6 +92,14 @@ void *ACTS5100_CreateSystemEvent(void)
 	return event;
 }
 
+BOOL ACTS5100_ReleaseSystemEvent(Event *event)
+{
+	pthread_mutex_destroy(&event->lock);
+	pthread_cond_destroy(&event->cond);
+	free(event);
+	return 1;
+}
+
 uint32_t WaitForSingleObject(Event *event, uint32_t dwMilliseconds)
 {
 	struct timespec deadline;
@@ -221,25 +229,19 @@ static void Step(uint32_t port, uint32_t value)
 	SetEvent(card.event);
 }
 
-/* Plays the card file's DI values, one a millisecond, until they end or playback stops. */
+/* Plays the card file's DI values in one burst, a millisecond after interrupts are armed, unless
+ * playback stops first. */
 static void *Play(void *unused)
 {
 	const struct timespec millisecond = { 0, 1000000 };
 	size_t i;
 	(void)unused;
-	for (i = 0; i < card.stepCount; i++)
-	{
-		nanosleep(&millisecond, NULL);
-		pthread_mutex_lock(&card.lock);
-		if (card.stop)
-		{
-			pthread_mutex_unlock(&card.lock);
-			break;
-		}
+	nanosleep(&millisecond, NULL);
+	pthread_mutex_lock(&card.lock);
+	for (i = 0; i < card.stepCount && !card.stop; i++)
 		if (card.steps[i].port < card.info.nDIOPortCount)
 			Step(card.steps[i].port, card.steps[i].value);
-		pthread_mutex_unlock(&card.lock);
-	}
+	pthread_mutex_unlock(&card.lock);
 	return NULL;
 }
 

@@ -122,6 +122,18 @@ namespace Sys
 			Assert.DoesNotContain("Release Error", output);
 		}
 
+		[Fact]
+		public void MonitorReadsNoMoreStatesThanItsBufferHolds()
+		{
+			// 2049 states, all waiting at the first read.
+			Run run = new Run("type 20075100\nport 0 8\ndi 0 " + string.Concat(Enumerable.Repeat("3 0 ", 10 * 2049)) + "\n");
+			run.WaitFor("please input test port number:");
+			run.Send("0\n");
+			run.WaitFor("pINTState2047: INTSrc:3INTDIVal:0(Hex) INTCount[0]:20480 INTCount[1]:20480");
+			run.Send("x");
+			Assert.DoesNotContain("pINTState2048", run.Finish());
+		}
+
 		[Theory]
 		[InlineData("2")]
 		[InlineData("-1")]
